@@ -1,0 +1,14 @@
+namespace BrilaRa.Annotations {
+  using System;
+
+  [Flags]
+  public enum ImplicitUseTargetFlags {
+    Default = Itself,
+
+    Itself = 1,
+
+    Members = 2,
+
+    WithMembers = Itself | Members,
+  }
+}

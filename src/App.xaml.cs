@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace BrilaRa
+{
+	public partial class App : Application
+	{
+	}
+}
