@@ -307,9 +307,11 @@ namespace BrilaRa
 				IsAppSecret = (this.cbAuto.IsChecked == true),
 				Ak = this.txtAk.Password.Trim()
 			};
+			// GetError reads AppContext.Setting, so it is set before the token request.
+			AppContext.Setting = setting;
 			if (setting.IsAppSecret)
 			{
-				AccessTokenDto accessToken = WeixinApi.GetAccessToken(setting.Username, setting.Ak);
+				AccessTokenDto accessToken = WeixinApi.GetAccessToken(AppContext.Account.AppId, setting.Ak);
 				if (!accessToken.IsSuccess())
 				{
 					if (accessToken.IsInvalidIp())
@@ -337,7 +339,6 @@ namespace BrilaRa
 				AppContext.AccessToken = setting.Ak;
 			}
 			// Settings are stored and the main view shown only after a token has been obtained.
-			AppContext.Setting = setting;
 			setting.Save();
 			this.ShowMain();
 		}

@@ -11,12 +11,17 @@ using BrilaRa.Core;
 namespace BrilaRa
 {
   /// <summary>
-  /// Process-wide settings. Host, MaxThreads and IgnoreNicknames are read once from the application
+  /// Process-wide settings. Host, WeixinHost, MaxThreads and IgnoreNicknames are read once from the application
   /// config the first time the type is used. Account, Setting and AccessToken are set at login.
   /// </summary>
   public class AppContext
   {
     public static string Host
+    {
+      get;
+    }
+
+    public static string WeixinHost
     {
       get;
     }
@@ -41,6 +46,7 @@ namespace BrilaRa
     {
       NameValueCollection appSettings = ConfigurationManager.AppSettings;
       AppContext.Host = appSettings["Host"];
+      AppContext.WeixinHost = appSettings["WeixinHost"];
       // A missing or non-numeric MaxThreads throws here. That surfaces as a type-initialization
       // failure on the first access to any member.
       AppContext.MaxThreads = int.Parse(appSettings["MaxThreads"]);

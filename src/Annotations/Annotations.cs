@@ -72,6 +72,24 @@ namespace BrilaRa.Annotations
   }
 
   /// <summary>
+  /// Indicates that the value of the marked element could never be <c>null</c>.
+  /// </summary>
+  [AttributeUsage(AttributeTargets.Parameter | AttributeTargets.Property, AllowMultiple = false, Inherited = true)]
+  public sealed class NotNullAttribute : Attribute { }
+
+  /// <summary>
+  /// Indicates that the method raises PropertyChanged with the property name it is given.
+  /// </summary>
+  [AttributeUsage(AttributeTargets.Method, AllowMultiple = false, Inherited = true)]
+  public sealed class NotifyPropertyChangedInvocatorAttribute : Attribute { }
+
+  /// <summary>
+  /// Indicates that a parameter is a path to a file or a folder. The MVC view attributes derive from it.
+  /// </summary>
+  [AttributeUsage(AttributeTargets.Parameter)]
+  public class PathReferenceAttribute : Attribute { }
+
+  /// <summary>
   /// Indicates that the marked parameter is handled completely within the method body,
   /// e.g. an enumerable that is enumerated before the method returns.
   /// </summary>

@@ -13,7 +13,7 @@ namespace BrilaRa.Api {
         wc.Headers["Content-Type"] = "application/x-www-form-urlencoded";
         string responseText;
         try {
-          responseText = wc.UploadString(AppContext.Host + url, "POST", data);
+          responseText = wc.UploadString(BrilaRa.AppContext.Host + url, "POST", data);
         }
         catch (Exception ex) {
           throw new KnownException("网络错误，请重试。错误详情：\n" + ex.Message);

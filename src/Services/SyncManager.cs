@@ -194,34 +194,26 @@ namespace BrilaRa.Services
 
         /// <summary>
         /// Follows next_openid page by page, one recursive call per page, until the cursor comes
-        /// back empty. A failure reports OnCompleted(false) and stops paging.
+        /// back empty. A failure throws to the tag thread, which reports OnCompleted(false) once and
+        /// starts no detail threads.
         /// </summary>
         private void DownloadOpenIds(string nextOpenId)
         {
-            try
+            var r = WeixinApi.DownloadOpenIds(nextOpenId, _accessToken);
+
+            if (!r.IsSuccess())
             {
-                var r = WeixinApi.DownloadOpenIds(nextOpenId, _accessToken);
-
-                if (!r.IsSuccess())
-                {
-                    throw new KnownException("出错啦：" + r.GetError());
-                }
-
-                if (r.data != null)
-                {
-                    _openIds.AddRange(r.data.openid);
-                }
-                if (!string.IsNullOrWhiteSpace(r.next_openid))
-                {
-                    DownloadOpenIds(r.next_openid);
-                }
-
-            }
-            catch (Exception e)
-            {
-                this.OnCompleted(false, "出错啦：" + e.Message);
+                throw new KnownException(r.GetError());
             }
 
+            if (r.data != null)
+            {
+                _openIds.AddRange(r.data.openid);
+            }
+            if (!string.IsNullOrWhiteSpace(r.next_openid))
+            {
+                DownloadOpenIds(r.next_openid);
+            }
         }
 
     }
