@@ -133,7 +133,7 @@ namespace BrilaRa.Tests
             {
                 var before = count;
                 Thread.Sleep(500);
-                count = _sent.Count;
+                count = _standIn.Server.Messages.Count;
                 return before == count;
             });
             Assert.True(count < users.Count);
