@@ -168,11 +168,8 @@ namespace BrilaRa
 			// The task is saved before sending starts so that ShowMain can reload it through
 			// LoadLast.
 			this._task.Save();
-			// An existing manager is reused with the user list it was built with.
-			if (this._manager == null)
-			{
-				this.InitSendManager(users);
-			}
+			// Each send gets its own manager over this task's users and template.
+			this.InitSendManager(users);
 			this._manager.Start();
 			this.btnPause.Content = "暂停";
 			this.btnPause.Visibility = Visibility.Visible;

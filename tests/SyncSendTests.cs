@@ -138,6 +138,10 @@ namespace BrilaRa.Tests
             });
             Assert.True(count < users.Count);
             manager.Restart();
+            // Resuming at once, while the workers still send or sleep, adds no second set of workers.
+            Wait(() => _sent.Count >= count + 10);
+            manager.Pause();
+            manager.Restart();
             Wait(() => _allCompleted > 0);
             Thread.Sleep(300);
 

@@ -32,7 +32,7 @@ namespace BrilaRa.Core {
         Key = MakeMd5(keyBytes),
         Mode = CipherMode.ECB
       }.CreateDecryptor().TransformFinalBlock(encodedStringBytes, 0, encodedStringBytes.Length);
-      return Encoding.Default.GetString(resultBytes);
+      return Encoding.UTF8.GetString(resultBytes);
     }
 
     #endregion

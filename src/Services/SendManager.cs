@@ -33,23 +33,25 @@ namespace BrilaRa.Services
             // Reset on every start so that OnAllCompleted fires when the count reaches _threads
             // again after a restart.
             _completedThreads = 0;
+            var generation = ++_generation;
 
             for (var i = 0; i < _threads; i++)
             {
-                var t = new Thread(GetOneOpenIdToSend);
+                var t = new Thread(() => GetOneOpenIdToSend(generation));
                 t.Start();
             }
         }
 
         /// <summary>
         /// Worker loop that takes one user at a time under the lock, sends outside it, and sleeps
-        /// 100 ms between users. Pausing makes each worker return before it takes its next user.
+        /// 100 ms between users. Pausing, or a later Start, makes each worker return before it takes
+        /// its next user.
         /// </summary>
-        private void GetOneOpenIdToSend()
+        private void GetOneOpenIdToSend(int generation)
         {
             while (true)
             {
-                if (_paused)
+                if (_paused || generation != _generation)
                 {
                     return;
                 }
@@ -118,6 +120,7 @@ namespace BrilaRa.Services
         }
 
         private bool _paused;
+        private int _generation;
 
         public void Pause()
         {
@@ -125,7 +128,8 @@ namespace BrilaRa.Services
         }
 
         /// <summary>
-        /// Clears the pause flag and starts a new set of workers over the users still queued.
+        /// Clears the pause flag and starts a new set of workers over the users still queued. Workers
+        /// of the earlier start that are still sending or sleeping then stop.
         /// </summary>
         public void Restart()
         {
