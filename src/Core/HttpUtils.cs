@@ -30,7 +30,7 @@ namespace BrilaRa.Core {
       var spaceCount = 0;
       var unsafeCharCount = 0;
       for (var i = 0; i < count; i++) {
-        var ch = (char)bytes[(offset + i)];
+        var ch = (char)bytes[offset + i];
         if (ch == ' ') {
           spaceCount++;
         }
@@ -43,26 +43,26 @@ namespace BrilaRa.Core {
       if (spaceCount == 0 && unsafeCharCount == 0) {
         return bytes;
       }
-      var numArray = new byte[count + (unsafeCharCount * 2)];
+      var encoded = new byte[count + (unsafeCharCount * 2)];
       var index = 0;
       for (int i = 0; i < count; i++) {
         var b = bytes[offset + i];
-        char ch2 = (char)b;
-        if (IsUrlSafeChar(ch2)) {
-          numArray[index++] = b;
+        char ch = (char)b;
+        if (IsUrlSafeChar(ch)) {
+          encoded[index++] = b;
         }
         else {
-          if (ch2 == ' ') {
-            numArray[index++] = 43;
+          if (ch == ' ') {
+            encoded[index++] = 43;
           }
           else {
-            numArray[index++] = 37;
-            numArray[index++] = (byte)IntToHex(((byte)(b >> 4)) & 15);
-            numArray[index++] = (byte)IntToHex(b & 15);
+            encoded[index++] = 37;
+            encoded[index++] = (byte)IntToHex((b >> 4) & 15);
+            encoded[index++] = (byte)IntToHex(b & 15);
           }
         }
       }
-      return numArray;
+      return encoded;
     }
 
     public static bool IsUrlSafeChar(char ch) {
@@ -102,7 +102,7 @@ namespace BrilaRa.Core {
       }
       var encoding = Encoding.UTF8;
       var length = value.Length;
-      var helper = new UrlDecoder(length, encoding);
+      var decoder = new UrlDecoder(length, encoding);
       for (var i = 0; i < length; i++) {
         var ch = value[i];
         if (ch == '+') {
@@ -110,36 +110,36 @@ namespace BrilaRa.Core {
         }
         else if (ch == '%' && ((i < (length - 2)))) {
           if (value[i + 1] == 'u' && i < length - 5) {
-            int num3 = HexToInt(value[i + 2]);
-            int num4 = HexToInt(value[i + 3]);
-            int num5 = HexToInt(value[i + 4]);
-            int num6 = HexToInt(value[i + 5]);
-            if (((num3 >= 0) && (num4 >= 0)) && ((num5 >= 0) && (num6 >= 0))) {
-              ch = (char)((((num3 << 12) | (num4 << 8)) | (num5 << 4)) | num6);
+            int digit1 = HexToInt(value[i + 2]);
+            int digit2 = HexToInt(value[i + 3]);
+            int digit3 = HexToInt(value[i + 4]);
+            int digit4 = HexToInt(value[i + 5]);
+            if (((digit1 >= 0) && (digit2 >= 0)) && ((digit3 >= 0) && (digit4 >= 0))) {
+              ch = (char)((((digit1 << 12) | (digit2 << 8)) | (digit3 << 4)) | digit4);
               i += 5;
-              helper.AddChar(ch);
+              decoder.AddChar(ch);
               continue;
             }
           }
           else {
-            int num = HexToInt(value[i + 1]);
-            int num2 = HexToInt(value[i + 2]);
-            if ((num >= 0) && (num2 >= 0)) {
-              var bytes = (byte)((num << 4) | num2);
+            int high = HexToInt(value[i + 1]);
+            int low = HexToInt(value[i + 2]);
+            if ((high >= 0) && (low >= 0)) {
+              var b = (byte)((high << 4) | low);
               i += 2;
-              helper.AddByte(bytes);
+              decoder.AddByte(b);
               continue;
             }
           }
         }
         if ((ch & 65408) == 0) {
-          helper.AddByte((byte)ch);
+          decoder.AddByte((byte)ch);
         }
         else {
-          helper.AddChar(ch);
+          decoder.AddChar(ch);
         }
       }
-      return helper.GetString();
+      return decoder.GetString();
     }
 
     public static int HexToInt(char h) {
