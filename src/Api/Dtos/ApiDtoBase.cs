@@ -26,9 +26,9 @@ namespace BrilaRa.Api.Dtos {
     }
 
     public string GetInvalidIp() {
-      var text0 = ErrMsg.Substring("invalid ip".Length);
-      var text1 = text0.Substring(0, text0.IndexOf("ipv6"));
-      return text1.Trim();
+      var rest = ErrMsg.Substring("invalid ip".Length);
+      var ip = rest.Substring(0, rest.IndexOf("ipv6"));
+      return ip.Trim();
     }
   }
 }
