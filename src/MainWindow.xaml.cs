@@ -88,7 +88,7 @@ namespace BrilaRa
 
 		private void Dispatch(Action action)
 		{
-			base.Dispatcher.Invoke(new MainWindow.EmptyDelegate(action.Invoke), new object[0]);
+			base.Dispatcher.Invoke(new EmptyDelegate(action.Invoke));
 		}
 
 		private void LoadTemplatesAsync()
@@ -195,8 +195,7 @@ namespace BrilaRa
 			{
 				// Called from several send threads. The lock serialises the counters, the task
 				// save and the log list.
-				object syncRoot = this;
-				lock (syncRoot)
+				lock (this)
 				{
 					if (error == null)
 					{
@@ -217,7 +216,7 @@ namespace BrilaRa
 					// update counters, and OnAllCompleted draws the final state.
 					if (this._lastRenderLogTime == null || this._lastRenderLogTime.Value < DateTime.Now.AddMilliseconds(-200.0))
 					{
-						this._lastRenderLogTime = new DateTime?(DateTime.Now);
+						this._lastRenderLogTime = DateTime.Now;
 						this.RenderTaskAndLogs();
 					}
 				}
@@ -347,7 +346,6 @@ namespace BrilaRa
 
 		private bool ValidateLogin()
 		{
-			bool result;
 			try
 			{
 				if (string.IsNullOrWhiteSpace(this.txtUsername.Text))
@@ -368,16 +366,14 @@ namespace BrilaRa
 				MessageBox.Show(ex.Message, "提示", MessageBoxButton.OK, MessageBoxImage.Asterisk);
 				return false;
 			}
-			result = true;
-			return result;
+			return true;
 		}
 
 		private T Try<T>(Func<T> func)
 		{
-			T result;
 			try
 			{
-				result = func();
+				return func();
 			}
 			catch (Exception ex)
 			{
@@ -385,9 +381,8 @@ namespace BrilaRa
 				{
 					this.ShowInfo(ex.Message);
 				});
-				result = default(T);
+				return default(T);
 			}
-			return result;
 		}
 
 		private void ShowInfo(string message)
@@ -408,11 +403,11 @@ namespace BrilaRa
 				this.txtPassword.Password = setting.Password;
 				if (setting.IsAppSecret)
 				{
-					this.cbAuto.IsChecked = new bool?(true);
+					this.cbAuto.IsChecked = true;
 				}
 				else
 				{
-					this.cbManual.IsChecked = new bool?(true);
+					this.cbManual.IsChecked = true;
 				}
 				this.lblMode.Text = ((this.cbAuto.IsChecked == true) ? "AppSecret：" : "Access Token：");
 				this.txtAk.Password = setting.Ak;
@@ -457,8 +452,8 @@ namespace BrilaRa
 			{
 				// Name is changed in place, so the count suffix also lands on the objects held in
 				// _weixinTags.
-				int num = (weixinTag.Id == -1) ? this._weixinUsers.Count : this._weixinUsers.Count((WeixinUser x) => x != null && x.TagIds != null && x.TagIds.Contains(weixinTag.Id));
-				weixinTag.Name += string.Format(" （共{0}人）", num);
+				int count = (weixinTag.Id == -1) ? this._weixinUsers.Count : this._weixinUsers.Count((WeixinUser x) => x != null && x.TagIds != null && x.TagIds.Contains(weixinTag.Id));
+				weixinTag.Name += string.Format(" （共{0}人）", count);
 			}
 			this.ddlTags.ItemsSource = list;
 		}
