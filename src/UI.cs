@@ -140,7 +140,6 @@ namespace BrilaRa
 
         public static Setting Load()
         {
-            Setting result;
             // A missing file, bad JSON or a failed decrypt all yield null, which the caller treats
             // as no saved login.
             try
@@ -148,13 +147,12 @@ namespace BrilaRa
                 Setting setting = Serializer.FromJson<Setting>(File.ReadAllText("data/settings.config"));
                 setting.Password = Md5.Md5Decrypt(setting.Password, "SETTINGS_KEY_PLACEHOLDER");
                 setting.Ak = Md5.Md5Decrypt(setting.Ak, "SETTINGS_KEY_PLACEHOLDER");
-                result = setting;
+                return setting;
             }
             catch (Exception)
             {
-                result = null;
+                return null;
             }
-            return result;
         }
 
         public void Save()
@@ -174,7 +172,6 @@ namespace BrilaRa
             {
                 Directory.CreateDirectory("data/" + this.Username);
             }
-            return;
         }
     }
 }
